@@ -1,0 +1,12 @@
+using PelviVia.app.shared.DTO;
+
+namespace PelviVia.app.shared.interfaces;
+
+/// <summary>
+/// HandleAsync turns one webview request into one response.
+/// </summary>
+public interface ICMApiBaseController
+{
+    Task<DTOWebview.DTOApiResponse> HandleAsync(DTOWebview.DTOApiRequest request);
+    string controllerName { get; }
+}
