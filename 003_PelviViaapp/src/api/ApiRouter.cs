@@ -12,6 +12,7 @@ using PelviVia.app.api.sendHistory;
 using PelviVia.app.api.gallery;
 using PelviVia.app.api.sendContact;
 using PelviVia.app.api.combo;
+using PelviVia.app.api.configuration;
 
 
 namespace PelviVia.app.api;
@@ -42,6 +43,7 @@ public class ApiRouter
 			{ "sendhistory".ToLower(), db => new SendHistoryController(system,db) },
 			{ "gallery".ToLower(), db => new GalleryController(system,db) },
 			{ "combo".ToLower(), db => new ComboController(system,db) },
+			{ "configuration".ToLower(), db => new ConfigurationController(system,db) },
 
 		};
 	}

@@ -3,7 +3,6 @@ using PelviVia.app.shared.database;
 using PelviVia.app.shared.DTO.DTOGeneric;
 using PelviVia.app.shared.VM.VMGeneric;
 using static PelviVia.app.shared.extensions.StringExtension;
-using static PelviVia.app.shared.extensions.DateTimeExtension;
 
 namespace PelviVia.app.api.combo
 {
@@ -63,7 +62,7 @@ namespace PelviVia.app.api.combo
                 if (!model.Filter.CMIsNullOrEmpty())
                 {
                     string filter = model.Filter.CMTrim().CMToLower() ?? string.Empty;
-                    query = query.Where(c => c.Name.CMToLower().Contains(filter) || c.Description.CMToLowerOrEmpty().Contains(filter));
+                    query = query.Where(c => c.Name.ToLower().Contains(filter) || (c.Description != null && c.Description.ToLower().Contains(filter)));
                 }
                 response.Data = await query.OrderByDescending(c => c.CreatedAtTicks).Select(c => new DTOCombo.DTOContactGroups
                 {

@@ -1,3 +1,4 @@
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using PelviVia.app.shared.DTO.DTOGeneric;
 using PelviVia.app.shared.entities;
@@ -21,9 +22,11 @@ namespace PelviVia.app.api.configuration
             ResponseApi response = new ResponseApi();
             try
             {
+                // Pooled connections keep the database file open, so they are released first.
                 // Deletes only files directly under databasePath, not subfolders. The first
                 // failure stops the loop, so files already deleted stay gone while the response
                 // reports the error.
+                SqliteConnection.ClearAllPools();
                 foreach (var archivo in Directory.GetFiles(SystemService.databasePath))
                     File.Delete(archivo);
 

@@ -8,7 +8,7 @@ using PelviVia.app.shared.VM.VMGeneric;
 
 using PelviVia.app.shared.database;
 
-using static PelviVia.app.shared.VM.VMSend;
+using static PelviVia.app.api.send.VMSend;
 
 
 namespace PelviVia.app.api.send;

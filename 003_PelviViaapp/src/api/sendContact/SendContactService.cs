@@ -1,161 +1,197 @@
+using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using PelviVia.app.shared.entities;
-using PelviVia.app.shared.database;
-using PelviVia.app.shared.enums;
-using PelviVia.app.shared.VM.VMGeneric;
 using PelviVia.app.shared.DTO.DTOGeneric;
-using PelviVia.app.shared.DTO.DTOWebview;
+using PelviVia.app.shared.entities;
+using PelviVia.app.shared.extensions;
+using PelviVia.app.shared.VM.VMGeneric;
+using PelviVia.app.shared.database;
+using System;
+using System.Linq;
+using System.Collections.Generic;
 
-namespace PelviVia.app.api.sendContact;
-
-public class SendContactService
+namespace PelviVia.app.api.sendContact
 {
-    private readonly VMSystem system;
-    private readonly AppDbContext db;
-
-    public SendContactService(VMSystem system, AppDbContext db)
+    public class SendContactService
     {
-        this.system = system;
-        this.db = db;
-    }
+        private readonly AppDbContext db;
 
-    #region CRUD
-    /// <summary>
-    /// Adds a contact to a message's send list with the Scheduled status. Checks run in order:
-    /// message id, then message row, then contact id, then contact row. The first failure returns
-    /// and nothing is written. For example, with both ids at 0 only the IdSendMessage error is
-    /// reported.
-    /// </summary>
-    public async Task<ResponseApi> Create(VMSendContact.VMCreate model)
-    {
-        // A validation failure comes back as an error response carrying HTTP 200 and is not
-        // thrown.
-        if (model.IdSendMessage == 0) return new ResponseApiError(System.Net.HttpStatusCode.OK, "IdSendMessage not be empty");
-
-        EntitySendMessage? sendMessage = await db.SendMessage.Where(a => a.Id == model.IdSendMessage).FirstOrDefaultAsync();
-        if (sendMessage == null) return new ResponseApiError(System.Net.HttpStatusCode.OK, "Send Message not found");
-
-        if (model.IdContact == 0) return new ResponseApiError(System.Net.HttpStatusCode.OK, "IdContact not be empty");
-
-        EntityContact? contact = await db.Contact.Where(a => a.Id == model.IdContact).FirstOrDefaultAsync();
-        if (contact == null) return new ResponseApiError(System.Net.HttpStatusCode.OK, "Contact not found");
-
-
-        // The campaign type is copied from the message when the row is created, so a later change
-        // to the message does not reach this row. The status is stored as the enum member's name
-        // text.
-        EntitySendContact entity = new EntitySendContact
+        public SendContactService(VMSystem system, AppDbContext db)
         {
-            IdSendMessage = model.IdSendMessage,
-            IdContact = model.IdContact,
-            StatusSendOrScheduled = (EnumSIStatusSendOrScheduled.Scheduled.ToString()),
-            ValidateWhatsapp = model.ValidateWhatsapp,
-            IdCampaingType = sendMessage.IdCampaingType
-        };
+            this.db = db;
+        }
 
-        db.SendContact.Add(entity);
-        await db.SaveChangesAsync();
-
-        return new ResponseApi
+        public async Task<ResponseApi> Create(VMSendContact.VMCreate model)
         {
-            Success = true,
-            StatusCode = 200,
-            Message = "Contact created with success"
-        };
-    }
+            ResponseApi response = new();
+            try
+            {
 
-    /// <summary>
-    /// Only NotValidWhatsapp is changed. Every other field keeps its stored value.
-    /// </summary>
-    public async Task<ResponseApi> Update(VMSendContact.VMUpdate model)
-    {
-        EntitySendContact? entity = await db.SendContact.Where(a => a.Id == model.Id).FirstOrDefaultAsync();
-        if (entity == null) return new ResponseApiError(System.Net.HttpStatusCode.OK, "entity not found");
+                var validateExistSend = await db.Sends
+                    .AsNoTracking()
+                    .AnyAsync(c => c.SendId == model.SendId);
+                // Only the send's existence is checked before inserting; any failure from
+                // SaveChangesAsync lands in the catch below.
+                if (!validateExistSend)
+                {
+                    response.Message = "Este envío no existe";
+                    return response;
+                }
 
-        entity.NotValidWhatsapp = model.NotValidWhatsapp;
+                var sendContactCreate = new EntitySendContact()
+                {
+                    SendId = model.SendId,
+                    ContactId = model.ContactId
+                };
+                db.SendContacts.Add(sendContactCreate);
+                await db.SaveChangesAsync();
+                response.IsSuccess = true;
+                response.Message = "Contacto creado exitosamente";
+            }
+            catch (Exception ex)
+            {
+                response.Message = ex.Message;
+                response.Exception = ex.ToString();
+            }
 
-        await db.SaveChangesAsync();
+            return response;
+        }
 
-        return new ResponseApi
+        public async Task<ResponseApi> Update(VMSendContact.VMUpdate model)
         {
-            Success = true,
-            StatusCode = 200,
-            Message = "Send contact updated with success"
-        };
-    }
-    /// <summary>
-    /// An unknown id returns an error and writes nothing.
-    /// </summary>
-    public async Task<ResponseApi> Delete(VMSendContact.VMDelete model)
-    {
-        EntitySendContact? entity = await db.SendContact.Where(a => a.Id == model.Id).FirstOrDefaultAsync();
-        if (entity == null) return new ResponseApiError(System.Net.HttpStatusCode.OK, "entity not found");
+            ResponseApi response = new();
+            try
+            {
+                // Loaded with tracking because the entity is modified and saved below.
+                var sendContact = await db.SendContacts
+                .FirstOrDefaultAsync(c => c.SendContactId == model.SendContactId);
 
-        db.SendContact.Remove(entity);
-        await db.SaveChangesAsync();
+                if (sendContact == null)
+                {
+                    response.Message = "Este contacto no existe";
+                    return response;
+                }
 
-        return new ResponseApi
+                // Only the contact changes; the row stays on the same send.
+                sendContact.ContactId = model.ContactId;
+
+                db.SendContacts.Update(sendContact);
+                await db.SaveChangesAsync();
+                response.IsSuccess = true;
+                response.Message = "Contacto actualizado exitosamente";
+            }
+            catch (Exception ex)
+            {
+                response.Message = ex.Message;
+                response.Exception = ex.ToString();
+            }
+
+            return response;
+        }
+
+        public async Task<ResponseApi> Delete(VMSendContact.VMDelete model)
         {
-            Success = true,
-            StatusCode = 200,
-            Message = "Send Contact deleted with success"
-        };
-    }
-    /// <summary>
-    /// Lists every send contact of one message, ordered by id. DeleteContact is true when the
-    /// contact is deleted or blocked, and those rows still appear in the list.
-    /// </summary>
-    public async Task<ResponseApiWithListData<DTOSendContact.DTOList>> List(VMSendContact.VMList model)
-    {
-        var query = from a in db.SendContact
-                    join b in db.Contact on a.IdContact equals b.Id
-                    where a.IdSendMessage == model.IdSendMessage
-                    select new
+            ResponseApi response = new();
+            try
+            {
+                var sendContact = await db.SendContacts
+                .FirstOrDefaultAsync(c => c.SendContactId == model.SendContactId);
+
+                if (sendContact == null)
+                {
+                    response.Message = "Este contacto no existe";
+                    return response;
+                }
+
+                db.SendContacts.Remove(sendContact);
+                await db.SaveChangesAsync();
+                response.IsSuccess = true;
+                response.Message = "Contacto eliminado exitosamente";
+            }
+            catch (Exception ex)
+            {
+                response.Message = ex.Message;
+                response.Exception = ex.ToString();
+            }
+
+            return response;
+        }
+
+        public async Task<ResponseApiWithListData<DTOSendContact.DTOList>> List(VMSendContact.VMList model)
+        {
+            ResponseApiWithListData<DTOSendContact.DTOList> response = new();
+            try
+            {
+                var query = db.SendContacts
+                    .AsNoTracking()
+                    .Where(c => c.SendId == model.SendId);
+
+
+                if (!model.Filter.CMIsNullOrEmpty())
+                {
+                    // Both the filter and the compared columns are lowercased, so the match
+                    // ignores case and surrounding spaces in the filter.
+                    var filter = model.Filter.CMTrim().CMToLower() ?? string.Empty;
+                    query = query.Where(c =>
+                        c.Contact!.Name.ToLower().Contains(filter) ||
+                        c.Contact!.PhoneNumbers.ToLower().Contains(filter));
+                }
+
+                // Only SortOrder 1 sorts ascending; any other value, including 0, sorts
+                // descending.
+                bool sortOrder = model.SortOrder == 1;
+                switch (model.SortField)
+                {
+                    case "Name":
+                        query = sortOrder ? query.OrderBy(c => c.Contact!.Name) : query.OrderByDescending(c => c.Contact!.Name);
+                        break;
+                    case "PhoneNumbers":
+                        query = sortOrder ? query.OrderBy(c => c.Contact!.PhoneNumbers) : query.OrderByDescending(c => c.Contact!.PhoneNumbers);
+                        break;
+                    default:
+                        // Any other SortField, including null, falls back to ContactId ascending
+                        // and ignores SortOrder, so Skip and Take always page over a fixed order.
+                        query = query.OrderBy(c => c.ContactId);
+                        break;
+                }
+
+                // Skip and Take come after the sort so each page is a slice of the ordered
+                // results; the projection runs in the database, so Contact needs no Include.
+                var paginatedQuery = query
+                 .Skip(model.Skip)
+                 .Take(model.Take)
+                    .Select(c => new DTOSendContact.DTOList()
                     {
-                        a.Id,
-                        a.IdSendMessage,
-                        a.IdContact,
-                        DeleteContact = b.Deleted == true || b.Blocked == true,
-                        NameContact = b.Name,
-                        PhoneContact = b.WhatsappIdPhone,
-                        a.StatusSendOrScheduled,
-                        a.ErrorMessage,
-                        a.ValidateWhatsapp,
-                        a.NotValidWhatsapp
-                    };
+                        SendContactId = c.SendContactId,
+                        ContactId = c.ContactId,
+                        Name = c.Contact!.Name,
+                        PhoneNumbers = c.Contact!.PhoneNumbers,
+                        Dni = c.Contact!.Dni,
+                        Description = c.Contact!.Description,
+                        IsEnabled = c.Contact!.IsEnabled,
+                        IsBlacklist = c.Contact!.IsBlacklist,
+                        ContactGroupId = c.Contact!.ContactGroupId,
+                        ContactGroupName = c.Contact!.ContactGroup!.Name,
+                        CreatedAt = c.Contact!.CreatedAt,
+                        UpdatedAt = c.Contact!.UpdatedAt
+                    });
 
-        query = query.OrderBy(a => a.Id);
-        var queryResult = await query.ToListAsync();
+                var data = await paginatedQuery.ToListAsync();
 
-        // Each count runs the ordered query again, synchronously, so both counts equal each other.
-        int recordsTotal = query.Count();
-        int recordsFiltered = query.Count();
-
-        List<DTOSendContact.DTOList> list = queryResult.Select(a => new DTOSendContact.DTOList
-        {
-            Id = a.Id,
-            IdSendMessage = a.IdSendMessage,
-            IdContact = a.IdContact,
-            DeleteContact = a.DeleteContact,
-            NameContact = a.NameContact,
-            PhoneContact = a.PhoneContact,
-            StatusSendOrScheduled = a.StatusSendOrScheduled,
-            ErrorMessage = a.ErrorMessage,
-            ValidateWhatsapp = a.ValidateWhatsapp,
-            NotValidWhatsapp = a.NotValidWhatsapp
-        }).ToList();
-
-        return new ResponseApiWithListData<DTOSendContact.DTOList>
-        {
-            Success = true,
-            StatusCode = 200,
-            Message = "Success",
-            PageIndex = model.PageIndex,
-            PageSize = model.PageSize,
-            Data = list,
-            DataCountTotal = recordsTotal,
-            DataCountFiltered = recordsFiltered
-        };
+                // Counted on the filtered query before Skip and Take, so this is every match, not
+                // the page size. With 45 matches, Skip 40 and Take 10, TotalRecords is 45 and
+                // Total is 5.
+                response.TotalRecords = await query.CountAsync();
+                response.Data = data;
+                response.Total = data.Count;
+                response.IsSuccess = true;
+                response.Message = "Lista de contactos obtenida exitosamente";
+            }
+            catch (Exception ex)
+            {
+                response.Message = ex.Message;
+                response.Exception = ex.ToString();
+            }
+            return response;
+        }
     }
-    #endregion
 }

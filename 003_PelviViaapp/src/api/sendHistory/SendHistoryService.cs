@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using PelviVia.app.shared.database;
 using PelviVia.app.shared.VM.VMGeneric;
 using PelviVia.app.shared.DTO.DTOGeneric;
-using PelviVia.app.shared.DTO.DTOWebview;
 
 namespace PelviVia.app.api.sendHistory;
 
@@ -23,59 +22,50 @@ public class SendHistoryService
     /// </summary>
     public async Task<ResponseApiWithListData<DTOSendHistory.DTOList>> List(VMSendHistory.VMList model)
     {
-        var query = from a in db.SendHistory
-                    join bCh in db.SendHistoryState on a.LastSendState equals bCh.Id
-                    join c in db.SendContact on a.IdSendContact equals c.Id
-                    join s in db.SendMessage on c.IdSendMessage equals s.Id
-                    join d in db.Contact on c.IdContact equals d.Id
-                    where (model.DateFrom == null || a.TSCreate >= model.DateFrom)
-                    && (model.DateTo == null || a.TSCreate <= model.DateTo)
-                    select new
-                    {
-                        a.Id,
-                        a.TSCreate,
-                        a.TSLastChange,
-                        a.LastSendState,
-                        State = bCh.State,
-                        FullStateType = bCh.FullStateType,
-                        c.IdSendMessage,
-                        CampaingName = s.Name,
-                        ContactName = d.Name,
-                        StatusSendOrScheduled = c.StatusSendOrScheduled
-                    };
-        var queryResult = await query.ToListAsync();
-
-        // Both counts run the same filtered query again, so the total and filtered counts always
-        // equal each other.
-        int recordsTotal = await query.CountAsync();
-        int recordsFiltered = await query.CountAsync();
-
-        List<DTOSendHistory.DTOList> list = queryResult.Select(a => new DTOSendHistory.DTOList
+        var response = new ResponseApiWithListData<DTOSendHistory.DTOList>();
+        try
         {
-            Id = a.Id,
-            TSCreate = a.TSCreate,
-            TSLastChange = a.TSLastChange,
-            LastSendState = a.LastSendState,
-            State = a.State,
-            FullStateType = a.FullStateType,
-            IdSendMessage = a.IdSendMessage,
-            CampaingName = a.CampaingName,
-            ContactName = a.ContactName,
-            StatusSendOrScheduled = a.StatusSendOrScheduled,
-        }).ToList();
+            var query = from a in db.SendHistories.AsNoTracking()
+                        join bCh in db.SendHistoryStates.AsNoTracking() on a.SendHistoryStateId equals bCh.SendHistoryStateId
+                        join c in db.SendContacts.AsNoTracking() on a.SendContactId equals c.SendContactId
+                        join s in db.SendMessages.AsNoTracking() on a.SendMessageId equals s.SendMessageId
+                        join d in db.Contacts.AsNoTracking() on c.ContactId equals d.ContactId
+                        where (model.DateFrom == null || a.CreatedAt >= model.DateFrom)
+                        && (model.DateTo == null || a.CreatedAt <= model.DateTo)
+                        select new DTOSendHistory.DTOList
+                        {
+                            SendHistoryId = a.SendHistoryId,
+                            WhatsappMessageId = a.WhatsappMessageId,
+                            IsSent = a.IsSent,
+                            SentAt = a.SentAt,
+                            SentAtTicks = a.SentAtTicks,
+                            CreatedAt = a.CreatedAt,
+                            CreatedAtTicks = a.CreatedAtTicks,
+                            SendContactId = c.SendContactId,
+                            ContactPhoneNumbers = d.PhoneNumbers,
+                            SendMessageId = s.SendMessageId,
+                            MessageTypeId = s.MessageTypeId,
+                            Message = s.Message,
+                            GalleryId = s.GalleryId,
+                            SendHistoryStateId = a.SendHistoryStateId,
+                            SendHistoryStateName = bCh.Name,
+                            SendHistoryStateColor = bCh.Color,
+                        };
+            List<DTOSendHistory.DTOList> list = await query.ToListAsync();
 
-        // PageIndex and PageSize are echoed from the request. The list holds every matching row.
-        return new ResponseApiWithListData<DTOSendHistory.DTOList>
+            // The list holds every matching row, so both counts are its size.
+            response.Data = list;
+            response.Total = list.Count;
+            response.TotalRecords = list.Count;
+            response.IsSuccess = true;
+            response.Message = "Lista de historial de envíos obtenida exitosamente";
+        }
+        catch (Exception ex)
         {
-            Success = true,
-            StatusCode = 200,
-            Message = "Success",
-            PageIndex = model.PageIndex,
-            PageSize = model.PageSize,
-            Data = list,
-            DataCountTotal = recordsTotal,
-            DataCountFiltered = recordsFiltered
-        };
+            response.Message = ex.Message;
+            response.Exception = ex.ToString();
+        }
+        return response;
     }
     #endregion
 }

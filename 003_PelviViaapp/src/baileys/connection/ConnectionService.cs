@@ -9,8 +9,7 @@ using PelviVia.app.shared.database;
 using PelviVia.app.shared.services;
 using static PelviVia.app.shared.services.SystemService;
 using PelviVia.app.shared.DTO;
-using static PelviVia.app.shared.VM.VMQRManager;
-using static PelviVia.app.shared.VM.VMConnection;
+using static PelviVia.app.baileys.connection.VMConnection;
 
 
 namespace PelviVia.app.baileys.connection;

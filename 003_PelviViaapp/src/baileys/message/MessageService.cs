@@ -5,7 +5,6 @@ using PelviVia.app.shared.VM.VMGeneric;
 using PelviVia.app.shared.database;
 
 using PelviVia.app.shared.DTO;
-using static PelviVia.app.shared.VM.VMQRManager;
 using Microsoft.EntityFrameworkCore;
 using System;
 

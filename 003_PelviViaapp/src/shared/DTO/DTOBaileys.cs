@@ -1,8 +1,6 @@
 using PelviVia.app.shared.entities;
 
-namespace PelviVia.app.shared.DTO;
-
-public static class DTOBaileys
+namespace PelviVia.app.shared.DTO.DTOBaileys
 {
     /// <summary>
     /// Action names are plain strings, so sender and receiver must use these exact spellings.

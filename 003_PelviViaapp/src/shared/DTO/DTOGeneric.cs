@@ -1,10 +1,7 @@
 using System.Threading.Channels;
 using PelviVia.app.shared.VM;
-using static PelviVia.app.shared.VM.VMGeneric;
 
-namespace PelviVia.app.shared.DTO;
-
-public static class DTOGeneric
+namespace PelviVia.app.shared.DTO.DTOGeneric
 {
     public class ResponseApi
     {
@@ -64,5 +61,13 @@ public static class DTOGeneric
 
 
         public Channel<DTOBaileys.DTOResponse> channelBaileysResponse = Channel.CreateUnbounded<DTOBaileys.DTOResponse>();
+    }
+
+    /// <summary>
+    /// Sort direction of the lists' int SortOrder: 1 reads ascending.
+    /// </summary>
+    public static class OrderType
+    {
+        public const int Asc = 1;
     }
 }

@@ -1,6 +1,4 @@
-namespace PelviVia.app.shared.DTO;
-
-public static class DTOWebview
+namespace PelviVia.app.shared.DTO.DTOWebview
 {
     public class DTOApiRequest
     {

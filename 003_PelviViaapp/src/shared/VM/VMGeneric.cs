@@ -1,8 +1,6 @@
 using PelviVia.app.shared.entities;
 
-namespace PelviVia.app.shared.VM;
-
-public static class VMGeneric
+namespace PelviVia.app.shared.VM.VMGeneric
 {
     /// <summary>
     /// Host hooks stay null until assigned; the channels are created with each instance.

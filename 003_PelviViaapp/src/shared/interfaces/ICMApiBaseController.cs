@@ -1,4 +1,4 @@
-using PelviVia.app.shared.DTO;
+using DTOWebview = PelviVia.app.shared.DTO.DTOWebview;
 
 namespace PelviVia.app.shared.interfaces;
 

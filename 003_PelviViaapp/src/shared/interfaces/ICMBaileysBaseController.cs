@@ -1,4 +1,4 @@
-using PelviVia.app.shared.DTO;
+using DTOBaileys = PelviVia.app.shared.DTO.DTOBaileys;
 
 namespace PelviVia.app.shared.interfaces;
 

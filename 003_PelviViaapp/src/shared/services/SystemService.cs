@@ -33,6 +33,7 @@ public class SystemService
     private readonly AppDbContext dbMessages = new();
     public readonly shared.DTO.DTOGeneric.DTOChannels channels;
     public readonly GenericService genericService = new();
+    private TextWriter? logWriter;
 
 
     /// <summary>
@@ -42,6 +43,7 @@ public class SystemService
     {
         LoadDirectories();
         var timestampExecute = DateTime.Now.ToString("dd_MM_yyyy_HH_mm_ss");
+        logWriter = TextWriter.Synchronized(new StreamWriter(Path.Combine(logsPath, $"{timestampExecute}.log"), true) { AutoFlush = true });
         apiRouter = new ApiRouter(system);
         channels = system.channels;
         baileysRouter = new BaileysRouter(system, this);
@@ -118,18 +120,18 @@ public class SystemService
 
             var sendStates = new List<EntitySendState>
         {
-            new() { MessageTypeId = EntitySendState_Id.PENDING, Name = "Pendiente", Color = "primary" },
-            new() { MessageTypeId = EntitySendState_Id.INPROCESS, Name = "En Proceso", Color = "info" },
-            new() { MessageTypeId = EntitySendState_Id.SUCCESS, Name = "Enviado", Color = "success" },
-            new() { MessageTypeId = EntitySendState_Id.ERROR, Name = "Fallido", Color = "danger" },
-            new() { MessageTypeId = EntitySendState_Id.CANCELLED, Name = "Cancelado", Color = "warn" }
+            new() { SendStateId = EntitySendState_Id.PENDING, Name = "Pendiente", Color = "primary" },
+            new() { SendStateId = EntitySendState_Id.INPROCESS, Name = "En Proceso", Color = "info" },
+            new() { SendStateId = EntitySendState_Id.SUCCESS, Name = "Enviado", Color = "success" },
+            new() { SendStateId = EntitySendState_Id.ERROR, Name = "Fallido", Color = "danger" },
+            new() { SendStateId = EntitySendState_Id.CANCELLED, Name = "Cancelado", Color = "warn" }
         };
 
             foreach (var findSendState in sendStates)
             {
-                // Send states are matched by MessageTypeId. Existing rows get their Name and Color
+                // Send states are matched by SendStateId. Existing rows get their Name and Color
                 // overwritten, so these lists decide the labels shown.
-                var addSendState = db.SendStates.FirstOrDefault(ss => ss.MessageTypeId == findSendState.MessageTypeId);
+                var addSendState = db.SendStates.FirstOrDefault(ss => ss.SendStateId == findSendState.SendStateId);
 
                 if (addSendState == null)
                 {
@@ -226,6 +228,7 @@ public class SystemService
         try
         {
             var logMessage = $"{DateTime.Now:dd/MM/yyyy HH:mm:ss}: {message}";
+            logWriter?.WriteLine(logMessage);
         }
         catch (Exception)
         {
@@ -234,6 +237,8 @@ public class SystemService
 
     public void CloseLog()
     {
+        logWriter?.Dispose();
+        logWriter = null;
     }
 
     /// <summary>
@@ -264,6 +269,9 @@ public class SystemService
     {
         try
         {
+            // Each pass starts from fresh rows: the bridge's replies change sends and histories
+            // through other contexts.
+            dbMessages.ChangeTracker.Clear();
             // Sends left INPROCESS are picked up again, so a batch interrupted mid-run resumes on
             // the next pass. Only histories still PENDING are sent, so messages already handled
             // are not sent twice.
@@ -271,9 +279,9 @@ public class SystemService
             foreach (var findSend in sendPendings)
             {
                 // Marked INPROCESS and saved before any message goes out, so the state shows the
-                // batch is being worked on.
+                // batch is being worked on. findSend stays tracked, so each save writes only the
+                // state it changed, never the SentMessages that the bridge's replies count.
                 findSend.SendStateId = EntitySendState_Id.INPROCESS;
-                dbMessages.Sends.Update(findSend);
                 await dbMessages.SaveChangesAsync();
                 var sendContacts = await dbMessages.SendContacts.AsNoTracking().Where(c => c.SendId == findSend.SendId).Select(c => new { c.SendContactId, c.Contact.PhoneNumbers }).ToListAsync();
                 foreach (var sendContact in sendContacts)
@@ -323,7 +331,6 @@ public class SystemService
                 if (anyInProcess)
                 {
                     findSend.SendStateId = EntitySendState_Id.INPROCESS;
-                    dbMessages.Sends.Update(findSend);
                     await dbMessages.SaveChangesAsync();
                     continue;
                 }
@@ -333,7 +340,6 @@ public class SystemService
                     if (anyPending)
                     {
                         findSend.SendStateId = EntitySendState_Id.PENDING;
-                        dbMessages.Sends.Update(findSend);
                         await dbMessages.SaveChangesAsync();
                         continue;
                     }
@@ -343,7 +349,6 @@ public class SystemService
                     if (anyCancelled)
                     {
                         findSend.SendStateId = EntitySendState_Id.ERROR;
-                        dbMessages.Sends.Update(findSend);
                         await dbMessages.SaveChangesAsync();
                         continue;
                     }
@@ -352,13 +357,11 @@ public class SystemService
                     if (anyError)
                     {
                         findSend.SendStateId = EntitySendState_Id.CANCELLED;
-                        dbMessages.Sends.Update(findSend);
                         await dbMessages.SaveChangesAsync();
                         continue;
                     }
 
                     findSend.SendStateId = EntitySendState_Id.SUCCESS;
-                    dbMessages.Sends.Update(findSend);
                     await dbMessages.SaveChangesAsync();
                 }
             }
