@@ -71,4 +71,29 @@ public class RuleTests(BackendFixture backend)
         Assert.Equal("El archivo seleccionado no existe", refused.Text("Message"));
         Assert.False(File.Exists(backend.SavedFile));
     }
+
+    [Fact]
+    public async Task ContactGroupListSortOrderOneIsAscending()
+    {
+        string tag = TestHelpers.Tag();
+        foreach (var letter in new[] { "B", "C", "A" })
+            Assert.True((await backend.Call("contactgroup", "create", new { Name = $"{tag} {letter}" })).Ok());
+        var listed = await backend.Call("contactgroup", "list", new { Filter = tag, SortField = "Name", SortOrder = 1, Take = 10 });
+        Assert.Equal(new[] { $"{tag} A", $"{tag} B", $"{tag} C" }, listed.Items().Select(g => g.Text("Name")));
+    }
+
+    [Fact]
+    public async Task LaterReceiptDoesNotCountTheMessageAgain()
+    {
+        string contactId = await backend.NewContact("Recibo " + TestHelpers.Tag());
+        string marker = "leído " + TestHelpers.Tag();
+        string sendId = (await backend.Call("send", "sendmessage", new { ContactId = contactId, Message = marker })).Text("Data");
+        await backend.Until("send", "detail", new { SendId = sendId }, d => d.GetProperty("Data").GetProperty("SentMessages").GetInt32() == 1);
+        var history = (await backend.Call("sendhistory", "list", new { })).Items().Single(h => h.Text("Message") == marker);
+
+        const int Read = 4;
+        await backend.Service.baileysRouter.ProcessLineAsync(WhatsappTests.BridgeLine("Message", "Update", new { WhatsappMessageId = history.Text("WhatsappMessageId"), WhatsappFromMe = true, WhatsappUpdate = Read }));
+        var detail = (await backend.Call("send", "detail", new { SendId = sendId })).GetProperty("Data");
+        Assert.Equal(1, detail.GetProperty("SentMessages").GetInt32());
+    }
 }

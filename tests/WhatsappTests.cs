@@ -11,7 +11,7 @@ public class WhatsappTests(BackendFixture backend)
 {
     private const int Text = 1, Image = 2;
 
-    private static string BridgeLine(string api, string method, object body) =>
+    internal static string BridgeLine(string api, string method, object body) =>
         JsonSerializer.Serialize(new { Api = api, Method = method, Body = JsonSerializer.Serialize(body) });
 
     private Task<JsonElement> Finished(string sendId, string state) =>

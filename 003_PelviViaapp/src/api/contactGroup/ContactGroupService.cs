@@ -204,8 +204,8 @@ namespace PelviVia.app.api.contactGroup
                     );
                 }
 
-                // Only SortOrder 1 sorts descending. Every other value sorts ascending.
-                var sortOrder = model.SortOrder == 1;
+                // Only SortOrder 1 sorts ascending. Every other value sorts descending.
+                var sortOrder = model.SortOrder != 1;
 
                 // An unknown or null SortField falls back to newest first by CreatedAtTicks, so
                 // paging always runs on an ordered query.

@@ -92,14 +92,15 @@ public class MessageService
 
             // Uses local time. SentAtTicks holds the same instant as SentAt.
             DateTime now = DateTime.Now;
+            bool wasConfirmed = findSendHistory.SendHistoryStateId == EntitySendHistoryState_Id.SUCCESS;
             findSendHistory.IsSent = true;
             findSendHistory.SentAt = now;
             findSendHistory.SentAtTicks = now.Ticks;
             findSendHistory.SendHistoryStateId = EntitySendHistoryState_Id.SUCCESS;
             db.SendHistories.Update(findSendHistory);
 
-            // Every successful call adds one, even when this row was already SUCCESS.
-            findSend.SentMessages += 1;
+            // A row is counted once, the first time it is confirmed; later receipts add nothing.
+            if (!wasConfirmed) findSend.SentMessages += 1;
             // These queries read stored states, not the SUCCESS set on this tracked row but not
             // yet saved. ERROR outranks PENDING. Rows that are INPROCESS or CANCELLED do not keep
             // the send out of SUCCESS.
