@@ -2,6 +2,7 @@ using PelviVia.app.api.home;
 using PelviVia.app.shared.database;
 using PelviVia.app.shared.services;
 using Microsoft.Data.Sqlite;
+using MiniExcelLibs;
 using Selrivo_Shared;
 using Xunit;
 
@@ -22,10 +23,11 @@ public class SystemTests(BackendFixture backend)
         Assert.Equal($"pick-{tag}.xlsx", selected.GetProperty("Data").Text("FileName"));
         Assert.Equal(9, selected.GetProperty("Data").GetProperty("FileSize").GetInt64());
 
-        File.WriteAllText(Path.Combine(SystemService.assetsPath, $"plantilla-{tag}.xlsx"), "plantilla");
+        // The template the build copied to Attachments/Assets: one header row, no contacts.
         backend.SavedFile = Path.Combine(Path.GetTempPath(), $"saved-{tag}.xlsx");
-        Assert.True((await backend.Call("file", "download", new { Filepath = $"plantilla-{tag}.xlsx" })).Ok());
-        Assert.Equal("plantilla", File.ReadAllText(backend.SavedFile));
+        Assert.True((await backend.Call("file", "download", new { Filepath = "plantilla_contactos.xlsx" })).Ok());
+        var header = Assert.Single(MiniExcel.Query(backend.SavedFile)) as IDictionary<string, object>;
+        Assert.Equal(new[] { "Name", "PhoneNumber1", "PhoneCode1", "PhoneNumber2", "PhoneCode2", "PhoneNumber3", "PhoneCode3", "Dni", "ContactGroup" }, header!.Values);
     }
 
     [Fact]
