@@ -90,9 +90,9 @@ public class MessageService
                 return response;
             }
 
+            bool wasConfirmed = findSendHistory.SendHistoryStateId == EntitySendHistoryState_Id.SUCCESS;
             // Uses local time. SentAtTicks holds the same instant as SentAt.
             DateTime now = DateTime.Now;
-            bool wasConfirmed = findSendHistory.SendHistoryStateId == EntitySendHistoryState_Id.SUCCESS;
             findSendHistory.IsSent = true;
             findSendHistory.SentAt = now;
             findSendHistory.SentAtTicks = now.Ticks;
