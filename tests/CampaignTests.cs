@@ -69,6 +69,11 @@ public class CampaignTests(BackendFixture backend)
 
         Assert.True((await backend.Call("campaignmessage", "delete", new { CampaignMessageId = messageId })).Ok());
         Assert.Single((await backend.Call("campaignmessage", "all", new { CampaignId = id })).Items());
+
+        // With its gallery file gone, the image message still comes back, without its gallery.
+        File.Delete(gallery.Text("FilePath"));
+        var left = Assert.Single((await backend.Call("campaignmessage", "all", new { CampaignId = id })).Items());
+        Assert.Equal(JsonValueKind.Null, left.GetProperty("Gallery").ValueKind);
     }
 
     [Fact]

@@ -168,13 +168,11 @@ namespace PelviVia.app.api.campaignMessage {
                     };
                     if(campaignMessage.GalleryId != null) {
                         // The gallery is looked up separately for each message. If no gallery row
-                        // matches, the message is still returned, just without Gallery.
+                        // matches, or its file is gone, the message is still returned, just without
+                        // Gallery.
                         var gallery = await this.db.Galleries.AsNoTracking().FirstOrDefaultAsync(g => g.GalleryId == campaignMessage.GalleryId);
-                        if(gallery != null) {
+                        if(gallery != null && File.Exists(gallery.FilePath)) {
                             var fileInfo = new FileInfo(gallery.FilePath);
-                            if(!fileInfo.Exists) {
-                                continue;
-                            }
                             // The whole file is loaded into memory. Base64 grows it by about 4/3,
                             // so a 3 MB image becomes roughly a 4 MB string.
                             var bytes = File.ReadAllBytes(gallery.FilePath);
