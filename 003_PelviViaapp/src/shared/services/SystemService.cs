@@ -57,7 +57,8 @@ public class SystemService
         // EnsureCreated only creates the schema when the database is missing. It does not change
         // an existing one.
         dbx.Database.EnsureCreated();
-        LoadDefaultData(dbx);
+        // Waited for on a pool thread, so dbx is disposed only after the defaults are saved.
+        Task.Run(() => LoadDefaultData(dbx)).Wait();
         baileysRouter.Start();
         Task.Run(StartExecuteMessages);
         Task.Run(StartChannel);
@@ -88,10 +89,10 @@ public class SystemService
     }
 
     /// <summary>
-    /// Each group of defaults is saved before the next one starts. Any exception is swallowed,
+    /// Each group of defaults is saved before the next one starts. Any exception is logged,
     /// leaving the groups saved so far in place.
     /// </summary>
-    private async void LoadDefaultData(AppDbContext db)
+    private async Task LoadDefaultData(AppDbContext db)
     {
         try
         {
@@ -186,8 +187,9 @@ public class SystemService
             }
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            PrintLog($"Error LoadDefaultData: {ex}");
         }
     }
 
