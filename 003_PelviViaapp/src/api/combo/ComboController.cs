@@ -15,7 +15,7 @@ namespace PelviVia.app.api.combo
         /// <summary>
         /// Especifica el nombre del controlador.
         /// </summary>
-        public string controllerName => "Contact";
+        public string controllerName => "Combo";
 
         private Dictionary<string, Func<DTOApiRequest, Task<DTOApiResponse>>> methods;
         private readonly ComboService thisService;
