@@ -444,7 +444,7 @@ public class ContactService
             phoneCode = "+591";
         }
 
-        return phoneCode + " " + phoneNumber;
+        return "+" + phoneCode.Replace("+", string.Empty).CMTrim() + " " + phoneNumber;
     }
 
 
