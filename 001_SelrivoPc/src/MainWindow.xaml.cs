@@ -121,11 +121,14 @@ public partial class MainWindow : Window
             {
                 Directory.Delete(tempProfile, true);
             }
-            // Runs only if nothing above threw.
-            configurationService.Close();
         }
         catch (Exception)
         {
+        }
+        finally
+        {
+            // Runs even when the profile folder could not be deleted.
+            configurationService.Close();
         }
     }
 
@@ -153,7 +156,8 @@ public partial class MainWindow : Window
                 AdditionalBrowserArguments = string.Join(" ",
                     [
                         // Disnable user telemetry
-                        "--disable-features=msExperimentalTelemetry,msEnhancedTelemetry,msWebView2EnableCDPEvents",
+                        // One switch for every feature: of repeated switches only the last counts.
+                        "--disable-features=msExperimentalTelemetry,msEnhancedTelemetry,msWebView2EnableCDPEvents,NetworkPrediction,AudioServiceOutOfProcess,InterestFeedContentSuggestion",
                         
                         // Nuevos argumentos para minimizar telemetría y memoria
                         "--disable-logging",
@@ -163,13 +167,11 @@ public partial class MainWindow : Window
                         "--disable-component-update",
                         "--disable-default-apps",
                         "--disable-domain-reliability",
-                        "--disable-features=NetworkPrediction,AudioServiceOutOfProcess",
                         "--disable-print-preview",
                         "--disable-sync",
                         "--metrics-recording-only",
                         "--no-first-run",
                         "--safebrowsing-disable-auto-update",
-                        "--disable-features=InterestFeedContentSuggestion",
                     ])
             };
             CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(webViewBrowserPath, profileDir, options);
