@@ -30,7 +30,7 @@ public partial class MainWindow : Window
     private ManualResetEvent isLoadFrontend = new(false);
     
     private readonly bool useLocalBrowser;
-    private readonly SystemService configurationService;
+    private readonly SystemService systemService;
     private readonly app.shared.services.GenericService genericService = new();
     private readonly DTOChannels channels = new();
     public MainWindow()
@@ -47,7 +47,7 @@ public partial class MainWindow : Window
                 selectFile = SelectFile,
                 saveFile = SaveFile,
             };
-            configurationService = new(system);
+            systemService = new(system);
             app.shared.services.WebviewService webviewService = new(this, webView);
 
             // Profile cleanup and the core shutdown run from the application Exit event, which
@@ -128,7 +128,7 @@ public partial class MainWindow : Window
         finally
         {
             // Runs even when the profile folder could not be deleted.
-            configurationService.Close();
+            systemService.Close();
         }
     }
 
@@ -240,7 +240,7 @@ public partial class MainWindow : Window
                 Method = Method.ToLower(),
                 Body = Message,
             };
-            await configurationService.channels.channelApiRequest.Writer.WriteAsync(message);
+            await systemService.channels.channelApiRequest.Writer.WriteAsync(message);
         }
         catch (Exception ex)
         {

@@ -220,7 +220,7 @@ namespace PelviVia.app.api.campaign
 
                 // Paging runs after ordering, so Skip 20 and Take 10 return the 21st to 30th rows
                 // in the chosen order.
-                var users = await query.Skip(model.Skip).Take(model.Take)
+                var campaigns = await query.Skip(model.Skip).Take(model.Take)
                     .Select(c => new DTOCampaign.DTOList
                     {
                         CampaignId = c.CampaignId,
@@ -235,9 +235,9 @@ namespace PelviVia.app.api.campaign
                 // is only this page's size. With 45 matches, Skip 40 and Take 10, Total is 5 and
                 // TotalRecords is 45.
                 response.TotalRecords = await query.CountAsync();
-                response.Data = users;
+                response.Data = campaigns;
 
-                response.Total = users.Count;
+                response.Total = campaigns.Count;
                 response.IsSuccess = true;
                 response.Message = "Lista de envíos obtenida exitosamente";
 

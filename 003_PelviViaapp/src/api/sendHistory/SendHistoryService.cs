@@ -25,31 +25,31 @@ public class SendHistoryService
         var response = new ResponseApiWithListData<DTOSendHistory.DTOList>();
         try
         {
-            var query = from a in db.SendHistories.AsNoTracking()
-                        join bCh in db.SendHistoryStates.AsNoTracking() on a.SendHistoryStateId equals bCh.SendHistoryStateId
-                        join c in db.SendContacts.AsNoTracking() on a.SendContactId equals c.SendContactId
-                        join s in db.SendMessages.AsNoTracking() on a.SendMessageId equals s.SendMessageId
-                        join d in db.Contacts.AsNoTracking() on c.ContactId equals d.ContactId
-                        where (model.DateFrom == null || a.CreatedAt >= model.DateFrom)
-                        && (model.DateTo == null || a.CreatedAt <= model.DateTo)
+            var query = from history in db.SendHistories.AsNoTracking()
+                        join state in db.SendHistoryStates.AsNoTracking() on history.SendHistoryStateId equals state.SendHistoryStateId
+                        join sendContact in db.SendContacts.AsNoTracking() on history.SendContactId equals sendContact.SendContactId
+                        join message in db.SendMessages.AsNoTracking() on history.SendMessageId equals message.SendMessageId
+                        join contact in db.Contacts.AsNoTracking() on sendContact.ContactId equals contact.ContactId
+                        where (model.DateFrom == null || history.CreatedAt >= model.DateFrom)
+                        && (model.DateTo == null || history.CreatedAt <= model.DateTo)
                         select new DTOSendHistory.DTOList
                         {
-                            SendHistoryId = a.SendHistoryId,
-                            WhatsappMessageId = a.WhatsappMessageId,
-                            IsSent = a.IsSent,
-                            SentAt = a.SentAt,
-                            SentAtTicks = a.SentAtTicks,
-                            CreatedAt = a.CreatedAt,
-                            CreatedAtTicks = a.CreatedAtTicks,
-                            SendContactId = c.SendContactId,
-                            ContactPhoneNumbers = d.PhoneNumbers,
-                            SendMessageId = s.SendMessageId,
-                            MessageTypeId = s.MessageTypeId,
-                            Message = s.Message,
-                            GalleryId = s.GalleryId,
-                            SendHistoryStateId = a.SendHistoryStateId,
-                            SendHistoryStateName = bCh.Name,
-                            SendHistoryStateColor = bCh.Color,
+                            SendHistoryId = history.SendHistoryId,
+                            WhatsappMessageId = history.WhatsappMessageId,
+                            IsSent = history.IsSent,
+                            SentAt = history.SentAt,
+                            SentAtTicks = history.SentAtTicks,
+                            CreatedAt = history.CreatedAt,
+                            CreatedAtTicks = history.CreatedAtTicks,
+                            SendContactId = sendContact.SendContactId,
+                            ContactPhoneNumbers = contact.PhoneNumbers,
+                            SendMessageId = message.SendMessageId,
+                            MessageTypeId = message.MessageTypeId,
+                            Message = message.Message,
+                            GalleryId = message.GalleryId,
+                            SendHistoryStateId = history.SendHistoryStateId,
+                            SendHistoryStateName = state.Name,
+                            SendHistoryStateColor = state.Color,
                         };
             List<DTOSendHistory.DTOList> list = await query.ToListAsync();
 

@@ -25,8 +25,8 @@ public class SendMessageService
 
         try
         {
-            var send = await db.Sends.AsNoTracking().AnyAsync(c => c.SendId == model.SendId);
-            if (!send)
+            var existsSend = await db.Sends.AsNoTracking().AnyAsync(c => c.SendId == model.SendId);
+            if (!existsSend)
             {
                 response.Message = "Este envío no existe";
                 return response;

@@ -94,10 +94,10 @@ public class ConnectionService
 			QRCoder.PngByteQRCode pngByteQRCode = new QRCoder.PngByteQRCode(qRCodeData);
             // Each module is drawn 20 pixels wide; a 25-module code is 500 pixels before any quiet
             // zone. The bytes are PNG.
-            byte[] qrCodeAsSvg = pngByteQRCode.GetGraphic(20);
+            byte[] qrCodeAsPng = pngByteQRCode.GetGraphic(20);
             
             // The result can be used directly as an image source.
-            response.Data = $"data:image/png;base64,{Convert.ToBase64String(qrCodeAsSvg)}";
+            response.Data = $"data:image/png;base64,{Convert.ToBase64String(qrCodeAsPng)}";
             
             response.IsSuccess = true;
             response.Message = "QR generado correctamente";

@@ -128,20 +128,20 @@ public class SystemService
             new() { SendStateId = EntitySendState_Id.CANCELLED, Name = "Cancelado", Color = "warn" }
         };
 
-            foreach (var findSendState in sendStates)
+            foreach (var sendState in sendStates)
             {
                 // Send states are matched by SendStateId. Existing rows get their Name and Color
                 // overwritten, so these lists decide the labels shown.
-                var addSendState = db.SendStates.FirstOrDefault(ss => ss.SendStateId == findSendState.SendStateId);
+                var findSendState = db.SendStates.FirstOrDefault(ss => ss.SendStateId == sendState.SendStateId);
 
-                if (addSendState == null)
+                if (findSendState == null)
                 {
-                    db.SendStates.Add(findSendState);
+                    db.SendStates.Add(sendState);
                 }
                 else
                 {
-                    addSendState.Name = findSendState.Name;
-                    addSendState.Color = findSendState.Color;
+                    findSendState.Name = sendState.Name;
+                    findSendState.Color = sendState.Color;
                 }
             }
 
@@ -156,18 +156,18 @@ public class SystemService
             new() { SendHistoryStateId = EntitySendHistoryState_Id.CANCELLED, Name = "Cancelado", Color = "warn" }
         };
 
-            foreach (var findSendHistoryState in sendHistoryStates)
+            foreach (var sendHistoryState in sendHistoryStates)
             {
-                var addSendHistoryState = db.SendHistoryStates.FirstOrDefault(shs => shs.SendHistoryStateId == findSendHistoryState.SendHistoryStateId);
+                var findSendHistoryState = db.SendHistoryStates.FirstOrDefault(shs => shs.SendHistoryStateId == sendHistoryState.SendHistoryStateId);
 
-                if (addSendHistoryState == null)
+                if (findSendHistoryState == null)
                 {
-                    db.SendHistoryStates.Add(findSendHistoryState);
+                    db.SendHistoryStates.Add(sendHistoryState);
                 }
                 else
                 {
-                    addSendHistoryState.Name = findSendHistoryState.Name;
-                    addSendHistoryState.Color = findSendHistoryState.Color;
+                    findSendHistoryState.Name = sendHistoryState.Name;
+                    findSendHistoryState.Color = sendHistoryState.Color;
                 }
             }
 
@@ -347,16 +347,16 @@ public class SystemService
                     }
 
                     // ERROR is checked before CANCELLED, so a batch with both ends as ERROR.
-                    var anyCancelled = await dbMessages.SendHistories.AnyAsync(sh => sh.SendId == findSend.SendId && sh.SendHistoryStateId == EntitySendHistoryState_Id.ERROR);
-                    if (anyCancelled)
+                    var anyError = await dbMessages.SendHistories.AnyAsync(sh => sh.SendId == findSend.SendId && sh.SendHistoryStateId == EntitySendHistoryState_Id.ERROR);
+                    if (anyError)
                     {
                         findSend.SendStateId = EntitySendState_Id.ERROR;
                         await dbMessages.SaveChangesAsync();
                         continue;
                     }
 
-                    var anyError = await dbMessages.SendHistories.AnyAsync(sh => sh.SendId == findSend.SendId && sh.SendHistoryStateId == EntitySendHistoryState_Id.CANCELLED);
-                    if (anyError)
+                    var anyCancelled = await dbMessages.SendHistories.AnyAsync(sh => sh.SendId == findSend.SendId && sh.SendHistoryStateId == EntitySendHistoryState_Id.CANCELLED);
+                    if (anyCancelled)
                     {
                         findSend.SendStateId = EntitySendState_Id.CANCELLED;
                         await dbMessages.SaveChangesAsync();
