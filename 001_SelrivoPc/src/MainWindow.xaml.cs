@@ -150,7 +150,6 @@ public partial class MainWindow : Window
             #region Chromium paths and arguments
             // A null browser folder makes WebView2 use the installed runtime.
             string webViewBrowserPath = useLocalBrowser ? SystemService.webviewPathX64 : null!;
-            string profileDir = tempProfile!;
             CoreWebView2EnvironmentOptions options = new()
             {
                 AdditionalBrowserArguments = string.Join(" ",
@@ -174,7 +173,7 @@ public partial class MainWindow : Window
                         "--safebrowsing-disable-auto-update",
                     ])
             };
-            CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(webViewBrowserPath, profileDir, options);
+            CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(webViewBrowserPath, tempProfile, options);
             await webView.EnsureCoreWebView2Async(environment);
             // Clears any data the profile still holds, plus cookies, before the first page loads.
             await webView.CoreWebView2.Profile.ClearBrowsingDataAsync(CoreWebView2BrowsingDataKinds.AllProfile);
@@ -204,7 +203,7 @@ public partial class MainWindow : Window
             {
                 // The mapping must exist before navigating to app.local, or the page cannot load
                 // from frontendPath.
-                webView.CoreWebView2.SetVirtualHostNameToFolderMapping("app.local", SystemService.frontendPath!, CoreWebView2HostResourceAccessKind.Allow);
+                webView.CoreWebView2.SetVirtualHostNameToFolderMapping("app.local", SystemService.frontendPath, CoreWebView2HostResourceAccessKind.Allow);
                 webView.Source = new Uri(baseUrl);
             }
             // The readers start only after the browser exists, because they post through

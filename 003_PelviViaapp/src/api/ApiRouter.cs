@@ -32,18 +32,18 @@ public class ApiRouter
         // lowercase to match the lowercased request.Api.
         controllers = new Dictionary<string, Func<AppDbContext , ICMApiBaseController>>
         {
-            { "contactgroup".ToLower(), db => new ContactGroupController(system,db) },
-            { "contact".ToLower(), db => new ContactController(system,db) },
-			{ "send".ToLower(), db => new SendController(system,db) },
-			{ "campaign".ToLower(), db => new CampaignController(system,db) },
-			{ "campaignmessage".ToLower(), db => new CampaignMessageController(system,db) },
-			{ "sendmessage".ToLower(), db => new SendMessageController(system,db) },
-			{ "sendcontact".ToLower(), db => new SendContactController(system,db) },
-			{ "file".ToLower(), db => new FileController(system,db) },
-			{ "sendhistory".ToLower(), db => new SendHistoryController(system,db) },
-			{ "gallery".ToLower(), db => new GalleryController(system,db) },
-			{ "combo".ToLower(), db => new ComboController(system,db) },
-			{ "configuration".ToLower(), db => new ConfigurationController(system,db) },
+            { "contactgroup", db => new ContactGroupController(system,db) },
+            { "contact", db => new ContactController(system,db) },
+			{ "send", db => new SendController(system,db) },
+			{ "campaign", db => new CampaignController(system,db) },
+			{ "campaignmessage", db => new CampaignMessageController(system,db) },
+			{ "sendmessage", db => new SendMessageController(system,db) },
+			{ "sendcontact", db => new SendContactController(system,db) },
+			{ "file", db => new FileController(system,db) },
+			{ "sendhistory", db => new SendHistoryController(system,db) },
+			{ "gallery", db => new GalleryController(system,db) },
+			{ "combo", db => new ComboController(system,db) },
+			{ "configuration", db => new ConfigurationController(system,db) },
 
 		};
 	}

@@ -29,12 +29,12 @@ namespace PelviVia.app.api.combo
         public ComboController(VMSystem system, AppDbContext db)
         {
             thisService = new ComboService(system, db);
-            // Keys are lowercased as they are added, and HandleAsync lowercases the requested
-            // method. So "ContactGroups" and "contactgroups" reach the same action.
+            // Keys are lowercase, and HandleAsync lowercases the requested method. So
+            // "ContactGroups" and "contactgroups" reach the same action.
             methods = new Dictionary<string, Func<DTOApiRequest, Task<DTOApiResponse>>>()
             {
-                { "contacts".ToLower(), Contacts},
-                { "contactgroups".ToLower(), ContactGroups},
+                { "contacts", Contacts},
+                { "contactgroups", ContactGroups},
             };
         }
 

@@ -35,16 +35,16 @@ namespace PelviVia.app.api.contactGroup
         public ContactController(VMSystem system, AppDbContext db)
         {
             thisService = new ContactService(system, db);
-            // Each key is lowercased as it is added, so requests naming "ListByContactGroup" or
+            // Each key is lowercase, so requests naming "ListByContactGroup" or
             // "LISTBYCONTACTGROUP" both map to "listbycontactgroup".
             methods = new Dictionary<string, Func<DTOApiRequest, Task<DTOApiResponse>>>()
             {
-                { "create".ToLower(), Create },
-                { "update".ToLower(), Update },
-                { "delete".ToLower(), Delete },
-                { "list".ToLower(), List },
-                { "import".ToLower(), Import },
-                { "listbycontactgroup".ToLower(), ListByContactGroup },
+                { "create", Create },
+                { "update", Update },
+                { "delete", Delete },
+                { "list", List },
+                { "import", Import },
+                { "listbycontactgroup", ListByContactGroup },
             };
         }
 

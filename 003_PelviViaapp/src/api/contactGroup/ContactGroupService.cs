@@ -40,7 +40,7 @@ namespace PelviVia.app.api.contactGroup
                     return response;
                 }
 
-                if (model.Name.CMIsNullOrEmpty() && model.Name.CMIsNullOrEmpty())
+                if (model.Name.CMIsNullOrEmpty())
                 {
                     response.Message = "El nombre no puede estar vacío";
                     return response;
@@ -219,9 +219,7 @@ namespace PelviVia.app.api.contactGroup
                     _ => query.OrderByDescending(c => c.CreatedAtTicks)
                 };
 
-                var pagedData = query.Skip(model.Skip).Take(model.Take);
-
-                var function = pagedData.Select(c => new DTOList()
+                var list = await query.Skip(model.Skip).Take(model.Take).Select(c => new DTOList()
                 {
                     ContactGroupId = c.ContactGroupId,
                     Name = c.Name,
@@ -231,9 +229,7 @@ namespace PelviVia.app.api.contactGroup
                     IsBlacklist = c.IsBlacklist,
                     CreatedAt = c.CreatedAt,
                     UpdatedAt = c.UpdatedAt,
-                });
-
-                var list = await function.ToListAsync();
+                }).ToListAsync();
                 // The count runs on the filtered query before Skip/Take, so TotalRecords is every
                 // match while Total is only this page. For example, 45 matches with Skip 40 and
                 // Take 10 give Total 5 and TotalRecords 45.

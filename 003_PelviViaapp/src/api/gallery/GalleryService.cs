@@ -30,7 +30,7 @@ namespace PelviVia.app.api.gallery
             ResponseApiWithListData<DTOGallery.DTOList> response = new();
             try
             {
-                var queryGalleries = db.Galleries.AsNoTracking().AsQueryable();
+                var queryGalleries = db.Galleries.AsNoTracking();
                 if (!model.Filter.CMIsNullOrEmpty())
                 {
                     string filter = model.Filter.CMTrim().CMToLower() ?? string.Empty;

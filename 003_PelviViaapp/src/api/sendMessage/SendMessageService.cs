@@ -39,7 +39,7 @@ public class SendMessageService
             }
 
 
-            PelviVia.app.shared.entities.EntitySendMessage entity = new()
+            EntitySendMessage entity = new()
             {
                 SendId = model.SendId,
                 Order = db.SendMessages.Count(c => c.SendId == model.SendId) + 1,

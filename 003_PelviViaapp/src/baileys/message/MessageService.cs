@@ -35,7 +35,7 @@ public class MessageService
             EntitySendHistory findSendHistory = db.SendHistories.FirstOrDefault(x => x.SendHistoryId == model.SendHistoryId);
             if (findSendHistory == null)
             {
-                response.Message = $"No se encontró el historial de envío";
+                response.Message = "No se encontró el historial de envío";
                 return response;
             }
 
@@ -47,7 +47,7 @@ public class MessageService
                 db.SendHistories.Update(findSendHistory);
                 await db.SaveChangesAsync();
 
-                response.Message = $"El mensaje ha superado el número máximo de intentos";
+                response.Message = "El mensaje ha superado el número máximo de intentos";
                 return response;
             }
 
@@ -79,14 +79,14 @@ public class MessageService
             EntitySendHistory findSendHistory = await db.SendHistories.FirstOrDefaultAsync(x => x.WhatsappMessageId == model.WhatsappMessageId);
             if (findSendHistory == null)
             {
-                response.Message = $"No se encontró el historial de envío";
+                response.Message = "No se encontró el historial de envío";
                 return response;
             }
 
             EntitySend findSend = await db.Sends.FirstOrDefaultAsync(x => x.SendId == findSendHistory.SendId);
             if (findSend == null)
             {
-                response.Message = $"No se encontró el estado de envío";
+                response.Message = "No se encontró el estado de envío";
                 return response;
             }
 

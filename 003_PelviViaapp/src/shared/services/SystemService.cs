@@ -197,7 +197,6 @@ public class SystemService
     {
         try
         {
-            var appPath = AppDomain.CurrentDomain.BaseDirectory;
             var directories = new List<string>
         {
             databasePath,
@@ -210,13 +209,11 @@ public class SystemService
 
             foreach (var directory in directories)
             {
-                // These paths are already rooted under BaseDirectory, so Path.Combine returns them
-                // unchanged. CreateDirectory also creates any missing parent folders. The Webview
-                // folders are not in this list.
-                var fullPath = Path.Combine(appPath, directory);
-                if (!Directory.Exists(fullPath))
+                // These paths are already rooted under BaseDirectory. CreateDirectory also creates
+                // any missing parent folders. The Webview folders are not in this list.
+                if (!Directory.Exists(directory))
                 {
-                    Directory.CreateDirectory(fullPath);
+                    Directory.CreateDirectory(directory);
                 }
             }
         }
@@ -370,7 +367,6 @@ public class SystemService
         }
         catch (Exception ex)
         {
-            ex.ToString();
             PrintLog($"Error ExecuteMessages: {ex}");
         }
     }
