@@ -194,7 +194,7 @@ namespace PelviVia.app.api.campaign
 
 
                 // Only a SortOrder of 1 sorts ascending; any other value sorts descending.
-                bool sortOrder = model.SortOrder == 1;
+                bool sortOrder = model.SortOrder == OrderType.Asc;
 
                 switch (model.SortField)
                 {

@@ -219,7 +219,7 @@ public class ContactService
 
             // determinar si es ascendente o descendente
             // 1: ascendente, 0: descendente
-            bool isSortOrder = model.SortOrder == 1;
+            bool isSortOrder = model.SortOrder == OrderType.Asc;
 
             // ordenar los resultados
             switch (model.SortField)

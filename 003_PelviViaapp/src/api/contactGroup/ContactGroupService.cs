@@ -205,17 +205,17 @@ namespace PelviVia.app.api.contactGroup
                 }
 
                 // Only SortOrder 1 sorts ascending. Every other value sorts descending.
-                var sortOrder = model.SortOrder != 1;
+                var isDescending = model.SortOrder != OrderType.Asc;
 
                 // An unknown or null SortField falls back to newest first by CreatedAtTicks, so
                 // paging always runs on an ordered query.
                 query = model.SortField switch
                 {
-                    "Name" => sortOrder ? query.OrderByDescending(c => c.Name) : query.OrderBy(c => c.Name),
-                    "Description" => sortOrder ? query.OrderByDescending(c => c.Description) : query.OrderBy(c => c.Description),
-                    "IsEnabled" => sortOrder ? query.OrderByDescending(c => c.IsEnabled) : query.OrderBy(c => c.IsEnabled),
-                    "IsBlacklist" => sortOrder ? query.OrderByDescending(c => c.IsBlacklist) : query.OrderBy(c => c.IsBlacklist),
-                    "CreatedAt" => sortOrder ? query.OrderByDescending(c => c.CreatedAt) : query.OrderBy(c => c.CreatedAt),
+                    "Name" => isDescending ? query.OrderByDescending(c => c.Name) : query.OrderBy(c => c.Name),
+                    "Description" => isDescending ? query.OrderByDescending(c => c.Description) : query.OrderBy(c => c.Description),
+                    "IsEnabled" => isDescending ? query.OrderByDescending(c => c.IsEnabled) : query.OrderBy(c => c.IsEnabled),
+                    "IsBlacklist" => isDescending ? query.OrderByDescending(c => c.IsBlacklist) : query.OrderBy(c => c.IsBlacklist),
+                    "CreatedAt" => isDescending ? query.OrderByDescending(c => c.CreatedAt) : query.OrderBy(c => c.CreatedAt),
                     _ => query.OrderByDescending(c => c.CreatedAtTicks)
                 };
 

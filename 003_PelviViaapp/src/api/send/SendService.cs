@@ -251,7 +251,7 @@ namespace PelviVia.app.api.send
                 }
 
                 // SORT ORDER
-                bool isAsc = model.SortOrder == 1;
+                bool isAsc = model.SortOrder == OrderType.Asc;
 
                 switch (model.SortField)
                 {

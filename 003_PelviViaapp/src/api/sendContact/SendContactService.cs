@@ -138,7 +138,7 @@ namespace PelviVia.app.api.sendContact
 
                 // Only SortOrder 1 sorts ascending; any other value, including 0, sorts
                 // descending.
-                bool sortOrder = model.SortOrder == 1;
+                bool sortOrder = model.SortOrder == OrderType.Asc;
                 switch (model.SortField)
                 {
                     case "Name":

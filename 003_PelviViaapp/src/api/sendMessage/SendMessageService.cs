@@ -141,7 +141,7 @@ public class SendMessageService
                 query = query.Where(c => c.Message.ToLower().Contains(filter));
             }
 
-            bool asc = model.SortOrder == 1;
+            bool asc = model.SortOrder == OrderType.Asc;
 
             switch (model.SortField)
             {
