@@ -84,16 +84,16 @@ namespace PelviVia.app.shared.services
             {
                 int separatorIndex = input.IndexOf(separator, startIndex);
 
-                if (separatorIndex == -1) // No hay mĂˇs separadores
+                if (separatorIndex == -1) // No hay más separadores
                 {
                     break;
                 }
 
                 parts.Add(input.Substring(startIndex, separatorIndex - startIndex));
-                startIndex = separatorIndex + 1; // Mover el Ă­ndice despuĂ©s del separador
+                startIndex = separatorIndex + 1; // Mover el índice después del separador
             }
 
-            // Agregar el resto de la cadena sin mĂˇs posibles separaciones
+            // Agregar el resto de la cadena sin más posibles separaciones
             parts.Add(input.Substring(startIndex));
 
             return parts;
