@@ -263,7 +263,6 @@ public partial class MainWindow : Window
     }
     private void CoreWebView2_NavigationCompleted(object? sender, CoreWebView2NavigationCompletedEventArgs e)
     {
-        _ = e.IsSuccess;
     }
     private void CoreWebView2_WebResourceRequested(object? sender, CoreWebView2WebResourceRequestedEventArgs e)
     {
